@@ -19,7 +19,7 @@ namespace Galdenix.LIB
 			Match m=regex.Match(str);
 			if(m.Success)
 			{
-				str=str.Substring(0,10);
+				str=str.Substring(m.Index,10);
 				str=chk_Date(str);
 				date=DateTime.Parse(str);
 			}

@@ -106,7 +106,8 @@ namespace Galdenix.LIB
 			int e=0;
 			string ret="";
 			s=src.IndexOf(s_str)+s_str.Length;
-			e=src.IndexOf(e_str,s);
+			if(s >= s_str.Length)
+				e=src.IndexOf(e_str,s);
 			if(s >= s_str.Length && e > -1)
 				ret=src.Substring(s,e-s);
 
