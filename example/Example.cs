@@ -31,7 +31,7 @@ public class Example
 			Console.WriteLine("  latest post: "+post[1]+" "+post[2]+" "+post[6]);
 
 			if(rdf.Length > 0)
-				Console.WriteLine("  ping accepted: "+tb.tb_ping_do("UTF-8",rdf[0],word,site,word+" の記事からリンクしました","自サイト"));
+				Console.WriteLine("  ping accepted: "+tb.tb_ping_do(rdf[7],rdf[0],word,site,word+" の記事からリンクしました","自サイト"));
 		}
 	}
 }

@@ -24,8 +24,9 @@ namespace Galdenix.LIB
 		//解析開始
 		public bool Search(string word)
 		{
+			bool ret=false;
 			byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(word);
-			word = System.Text.Encoding.UTF8.GetString(utf8Bytes);
+			word = System.Web.HttpUtility.UrlEncode(utf8Bytes);
 			string url="http://www.google.co.jp/search?num=100&hl=ja&lr=lang_ja&q="+word;
 			string adder="";
 			try
@@ -45,15 +46,17 @@ namespace Galdenix.LIB
 				}
 
 				URL_LIST=get_URLLIST(buf,adder);
+				ret=buf!="ERROR";
 			}
 			catch(Exception e)
 			{
 				Console.WriteLine(e);
+				URL_LIST=new string[]{};
 			}
-			// This runs even when the fetch failed, and URL_LIST then keeps its earlier contents.
-			// Search returns true in every case.
+			// Search returns false when the first page can't be fetched or a step throws; URL_LIST
+			// is then empty.
 			chk_URL_LIST();	//重複チェック
-			return true;
+			return ret;
 		}
 
 		/// <summary>

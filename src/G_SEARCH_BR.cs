@@ -28,6 +28,7 @@ namespace Galdenix.LIB
 		private void init()
 		{
 			URL_BUF="";
+			URL_LIST=new string[]{};
 			PAGE_BUF="";
 		}
 
@@ -35,8 +36,9 @@ namespace Galdenix.LIB
 		public bool Search(string word)
 		{
 			init();
+			bool ret=false;
 			byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(word);
-			word = System.Text.Encoding.UTF8.GetString(utf8Bytes);
+			word = System.Web.HttpUtility.UrlEncode(utf8Bytes);
 			string url="http://blogsearch.google.co.jp/blogsearch?hl=ja&num=100&c2coff=1&ie=UTF-8&lr=lang_ja&sa=N&start=0&q="+word;
 			// The first page is seeded here, so the URL pass fetches it again along with the
 			// others.
@@ -44,6 +46,7 @@ namespace Galdenix.LIB
 			try
 			{
 				string buf=PG.WebRequestResponse(url,enc_name);
+				ret=buf!="ERROR";
 
 				//URLリスト取得
 				getPageList(buf);
@@ -51,7 +54,7 @@ namespace Galdenix.LIB
 				for(int i=0;i<PAGE_LIST.Length;i++)
 					URL_BUF+=get_URLLIST(PAGE_LIST[i]);
 				// Every chunk starts with '!', so Substring(1) only drops the leading separator.
-				// If no page gave anything, the throw is caught and URL_LIST keeps its old value.
+				// If no page gave anything, the throw is caught and URL_LIST stays empty.
 				URL_LIST=URL_BUF.Substring(1).Split('!');
 			}
 			catch(Exception e)
@@ -59,7 +62,7 @@ namespace Galdenix.LIB
 				Console.WriteLine(e);
 			}
 			chk_URL_LIST();	//重複チェック
-			return true;
+			return ret;
 		}
 
 		/// <summary>
@@ -127,7 +130,7 @@ namespace Galdenix.LIB
 					if(Ptag != "")
 						src=src.Replace(Ptag,"");
 					Ptag=PG.get_src_buf(Ptag,"<a href=\"","\"");		//URL取り出し
-					if(ret.IndexOf(Ptag) < 0)
+					if(Ptag != "" && (ret+"!").IndexOf("!"+Ptag+"!") < 0)
 						ret=ret+"!"+Ptag;
 				}
 			}

@@ -1,11 +1,12 @@
 using System;
+using System.Web;
 
 namespace Galdenix.LIB
 {
 	/// <summary>
 	/// Finds a page's feed and fills an 8-slot array from the first post not newer than now: 1
-	/// title, 2 link, 3 category, 4 excerpt, 5 author, 6 date, with 0 empty. The slots persist
-	/// between calls on the same instance.
+	/// title, 2 link, 3 category, 4 excerpt, 5 author, 6 date, with 0 empty. Each getRSS call
+	/// starts from empty slots.
 	/// </summary>
 	public class RSS
 	{
@@ -25,9 +26,13 @@ namespace Galdenix.LIB
 			//　--RSS2.0
 			//　--RSS
 			//　--RDF
+			RDF=new string [8];
 			string LinkTag=pg.get_src_buf2(src,"<link rel=\"alternate\"",">");
 			string url=pg.get_src_buf(LinkTag,"href=\"","\"");
 			string feed=pg.WebRequestResponse(url,"UTF-8");
+			//フィードのないページ、取得できないフィードは空のまま
+			if(feed=="ERROR")
+				return RDF;
 
 			if(LinkTag.IndexOf("application/atom+xml") > -1)
 				ATOM(feed,now);
@@ -151,8 +156,7 @@ namespace Galdenix.LIB
 			{
 				string item=pg.get_src_buf2(Ite,"<item>","</item>");
 				string s_date=pg.get_src_buf(item,"<pubDate>","</pubDate>");
-				// pubDate is tried first, then dc:date. ToDate needs yyyy-mm-dd, so a pubDate
-				// written as "Mon, 01 Jan 2007" gives the current time.
+				// pubDate is tried first, then dc:date. ToDate reads a pubDate in its RFC 822 form.
 				if(s_date=="")
 					s_date=pg.get_src_buf(item,"<dc:date>","</dc:date>");
 				DateTime day=dt.ToDate(s_date);
@@ -162,9 +166,9 @@ namespace Galdenix.LIB
 					RDF[1]=pg.get_src_buf(Ite,"<title>","</title>");
 					RDF[2]=pg.get_src_buf(Ite,"<link>","</link>");
 					RDF[3]="";
-					// Text is taken only from '[CDATA[' up to the first ']'. Excerpts over 255
-					// characters are cut and end in '...'.
-					RDF[4]=pg.deleteTag(pg.get_src_buf(pg.get_src_buf(Ite,"<description>","</description>"),"[CDATA[","]"));
+					// The CDATA markers are dropped and escaped text is decoded before tags are
+					// removed. Excerpts over 255 characters are cut and end in '...'.
+					RDF[4]=pg.deleteTag(HttpUtility.HtmlDecode(pg.get_src_buf(Ite,"<description>","</description>").Replace("<![CDATA[","").Replace("]]>","")));
 					if(RDF[4].Length>255)
 						RDF[4]=RDF[4].Substring(0,255)+"...";
 					RDF[5]="";

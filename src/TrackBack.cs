@@ -3,6 +3,7 @@ using System.Net;
 using System.IO;
 using System.Collections;
 using System.Text;
+using System.Web;
 
 namespace Galdenix.LIB
 {
@@ -31,22 +32,22 @@ namespace Galdenix.LIB
 				ht["excerpt"]=excerpt;
 				ht["blog_name"]=blog_name;
 
+				//文字コード設定
+				Encoding encoding=Encoding.GetEncoding(enc_name);
+
 				//POSTするパラメーターを生成
 				foreach(string key in ht.Keys)
-					param += String.Format("{0}={1}&",key,ht[key]);
+					param += String.Format("{0}={1}&",key,HttpUtility.UrlEncode((string)ht[key],encoding));
 				// Drops the trailing '&'.
 				param=param.Substring(0,param.Length-1);
 				
 				//POSTするデータをバイト型配列に格納
 				byte[] PostParam=Encoding.UTF8.GetBytes(param);
 
-				//文字コード設定
-				Encoding encoding=Encoding.GetEncoding(enc_name);
-
 				//リクエスト生成
 				HttpWebRequest request=(HttpWebRequest)WebRequest.Create(ping_url);
 				request.Method="POST";
-				request.ContentType="application/x-www-form-urlencoded";
+				request.ContentType="application/x-www-form-urlencoded; charset="+enc_name;
 				// ContentLength counts bytes rather than characters, so it is taken from the
 				// encoded array.
 				request.ContentLength=PostParam.Length;

@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Globalization;
 namespace Galdenix.LIB
 {
 	public class date
@@ -23,6 +24,9 @@ namespace Galdenix.LIB
 				str=chk_Date(str);
 				date=DateTime.Parse(str);
 			}
+			//RFC 822 など（RSS 2.0 の pubDate）
+			else if(!DateTime.TryParse(str,CultureInfo.InvariantCulture,DateTimeStyles.None,out date))
+				date=DateTime.Now;
 			return date;
 		}
 

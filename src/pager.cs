@@ -33,7 +33,7 @@ namespace Galdenix.LIB
 				streamReader.Close();	//WebResponse の線形リソースを解放
 				streamResponse.Close();
 			}
-			catch(WebException e)
+			catch(Exception e)
 			{
 				Console.WriteLine(e);
 				ret="ERROR";
@@ -43,7 +43,7 @@ namespace Galdenix.LIB
 
 		/// <summary>
 		/// Picks EUC-JP or UTF-8 from the charset text, or otherwise from the whole page, and falls
-		/// back to Shift_JIS. A page with no closing head tag in either case throws before the try.
+		/// back to Shift_JIS. A page with no closing head tag is searched whole.
 		/// </summary>
 		public string get_enc_name(string url, string enc_name)	//ページの文字コードを取得
 		{
@@ -52,7 +52,7 @@ namespace Galdenix.LIB
 			string ret="";
 			if(src.IndexOf("</head>") > -1)
 				chk=src.Substring(0,src.IndexOf("</head>"));
-			else
+			else if(src.IndexOf("</HEAD>") > -1)
 				chk=src.Substring(0,src.IndexOf("</HEAD>"));
 			try
 			{

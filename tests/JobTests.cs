@@ -25,7 +25,7 @@ namespace Galdenix.LIB.Tests
 		public void ToDate_without_a_date_gives_now()
 		{
 			DateTime before=DateTime.Now;
-			DateTime d=new date().ToDate("Mon, 01 Jan 2007");
+			DateTime d=new date().ToDate("no date");
 			Assert.InRange(d,before,DateTime.Now);
 		}
 
@@ -72,14 +72,18 @@ namespace Galdenix.LIB.Tests
 		}
 
 		[Fact]
-		public void RSS2_takes_the_CDATA_excerpt_cut_at_255()
+		public void RSS2_takes_the_excerpt_cut_at_255_and_an_RFC_822_date()
 		{
-			string text=new string('x',300);
+			string text="[1] "+new string('x',300);
 			RSS r=new RSS();
 			r.RSS2("<rss version=\"2.0\"><channel><title>C</title><item><title>New</title><pubDate>2007-02-03</pubDate></item>"
 				+"<item><title>Old</title><link>http://n/1</link><description><![CDATA[<b>"+text+"</b>]]></description>"
+				+"<pubDate>Sun, 07 Jan 2007 12:00:00 +0900</pubDate></item></channel></rss>",Now);
+			Assert.Equal(new[]{"","Old","http://n/1","",text.Substring(0,255)+"...","","Sun, 07 Jan 2007 12:00:00 +0900",null},Slots(r));
+			r=new RSS();
+			r.RSS2("<rss version=\"2.0\"><channel><item><title>T</title><description>&lt;b&gt;plain&lt;/b&gt; text</description>"
 				+"<dc:date>2007-01-07</dc:date></item></channel></rss>",Now);
-			Assert.Equal(new[]{"","Old","http://n/1","",text.Substring(0,255)+"...","","2007-01-07",null},Slots(r));
+			Assert.Equal("plain text",Slots(r)[4]);
 		}
 
 		[Fact]

@@ -37,6 +37,12 @@ namespace Galdenix.LIB.Tests
 			WebRequest.DefaultWebProxy=new WebProxy("http://127.0.0.1:"+stub.Port);
 		}
 
+		//つながらないプロキシ
+		static void UseNone()
+		{
+			WebRequest.DefaultWebProxy=new WebProxy("http://127.0.0.1:1");
+		}
+
 		static readonly string[] PagingURLs=Enumerable.Range(0,150).Select(i=>"http://p.example.jp/"+i+".html").ToArray();
 
 		[Fact]
@@ -51,6 +57,10 @@ namespace Galdenix.LIB.Tests
 			gs.Search("nothing");
 			Assert.Empty(gs.URL_LIST);
 			Assert.Empty(gs.NEXT_URL_LIST);
+			gs.Search("paging");
+			UseNone();
+			Assert.False(gs.Search("paging"));
+			Assert.Empty(gs.URL_LIST);
 		}
 
 		[Fact]
@@ -62,10 +72,11 @@ namespace Galdenix.LIB.Tests
 			Assert.Equal(new[]{"http://blogsearch.google.co.jp/blogsearch?hl=ja&num=100&c2coff=1&ie=UTF-8&lr=lang_ja&sa=N&start=0&q=paging",
 				"http://blogsearch.google.co.jp/blogsearch?hl=ja&num=100&c2coff=1&ie=UTF-8&lr=lang_ja&sa=N&start=100&q=paging"},br.PAGE_LIST);
 			Assert.Equal(PagingURLs.OrderBy(u=>u),br.URL_LIST.OrderBy(u=>u));
-			br=new G_SEARCH_BR();
-			br.Search("nothing");
+			Assert.True(br.Search("nothing"));
 			Assert.Single(br.PAGE_LIST);
 			Assert.Empty(br.URL_LIST);
+			UseNone();
+			Assert.False(br.Search("paging"));
 		}
 
 		[Theory]
@@ -79,6 +90,18 @@ namespace Galdenix.LIB.Tests
 			string[] post=new RSS().getRSS(src,new DateTime(2007,1,10));
 			Assert.Equal(title,post[1]);
 			Assert.Equal(link,post[2]);
+		}
+
+		[Fact]
+		public void GetRSS_reads_each_page_anew_on_one_instance()
+		{
+			Use(Sites);
+			pager pg=new pager();
+			RSS r=new RSS();
+			Assert.Equal("栗のおやつ",r.getRSS(pg.WebRequestResponse("http://blog.example.jp/2007/01/kuri.html","EUC-JP"),new DateTime(2007,1,10))[1]);
+			Assert.Equal("新春の和菓子",r.getRSS(pg.WebRequestResponse("http://news.example.jp/2007/0107.html","UTF-8"),new DateTime(2007,1,10))[1]);
+			Assert.Equal(new string[8],r.getRSS("<html><head></head></html>",new DateTime(2007,1,10)));
+			Assert.Equal(new string[8],r.getRSS("<link rel=\"alternate\" type=\"application/atom+xml\" href=\"http://news.example.jp/none.xml\" />",new DateTime(2007,1,10)));
 		}
 
 		[Fact]
@@ -102,6 +125,9 @@ namespace Galdenix.LIB.Tests
 			var ping=Sites.Pings.Last();
 			Assert.Equal(new[]{"http://mysite.example.jp/1","栗の話","栗を食べた","私の日記"},new[]{ping["url"],ping["title"],ping["excerpt"],ping["blog_name"]});
 			Assert.False(tb.tb_ping_do("UTF-8","http://blog.example.jp/tb/12","栗の話","","栗を食べた","私の日記"));
+			Assert.True(tb.tb_ping_do("EUC-JP","http://blog.example.jp/tb/12","栗&栗鼠=100%+","http://mysite.example.jp/?p=1&c=2","栗","私の日記"));
+			ping=Sites.Pings.Last();
+			Assert.Equal(new[]{"http://mysite.example.jp/?p=1&c=2","栗&栗鼠=100%+"},new[]{ping["url"],ping["title"]});
 		}
 
 		[Fact]
@@ -112,6 +138,7 @@ namespace Galdenix.LIB.Tests
 			Assert.Contains("<h1>栗のおやつ</h1>",pg.WebRequestResponse("http://blog.example.jp/2007/01/kuri.html","EUC-JP"));
 			Assert.Equal("ERROR",pg.WebRequestResponse("http://blog.example.jp/none.html","UTF-8"));
 			Assert.Equal("EUC-JP",pg.get_enc_name("http://blog.example.jp/2007/01/kuri.html","EUC-JP"));
+			Assert.Equal("Shift_JIS",pg.get_enc_name("http://blog.example.jp/none.html","EUC-JP"));
 			Use(Pages);
 			Assert.Equal("Shift_JIS",pg.get_enc_name("http://plain.example.jp/index.html","EUC-JP"));
 		}

@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Web;
 
 namespace Stubs
 {
@@ -64,7 +65,7 @@ namespace Stubs
 			}
 			string[] req=head.Substring(0,head.IndexOf("\r\n")).Split(' ');
 			Uri u=new Uri(req[1]);
-			Dictionary<string,string> q=Form(u.Query.TrimStart('?'));
+			Dictionary<string,string> q=Form(u.Query.TrimStart('?'),Encoding.UTF8);
 			if(req[0]=="POST")
 			{
 				if(head.ToLower().Contains("expect: 100-continue"))
@@ -73,7 +74,9 @@ namespace Stubs
 				byte[] body=new byte[int.Parse(len.Substring(0,len.IndexOf("\r\n")))];
 				for(int n=0;n<body.Length;)
 					n+=ns.Read(body,n,body.Length-n);
-				Answer(ns,"200 OK",Ping(u,Form(Encoding.UTF8.GetString(body))));
+				//本文は Content-Type の charset でURLエンコードされている（なければ UTF-8）
+				string cs=head.ToLower().IndexOf("charset=")>-1 ? head.Substring(head.ToLower().IndexOf("charset=")+8) : "UTF-8\r\n";
+				Answer(ns,"200 OK",Ping(u,Form(Encoding.ASCII.GetString(body),Encoding.GetEncoding(cs.Substring(0,cs.IndexOf("\r\n")).Trim()))));
 			}
 			else if(u.Host=="www.google.co.jp" && u.AbsolutePath=="/search")
 				Answer(ns,"200 OK",Search(false,q));
@@ -96,12 +99,12 @@ namespace Stubs
 			s.Write(body,0,body.Length);
 		}
 
-		private static Dictionary<string,string> Form(string src)
+		private static Dictionary<string,string> Form(string src, Encoding enc)
 		{
 			Dictionary<string,string> ret=new Dictionary<string,string>();
 			foreach(string p in src.Split('&'))
 				if(p.IndexOf('=')>0)
-					ret[p.Substring(0,p.IndexOf('='))]=Uri.UnescapeDataString(p.Substring(p.IndexOf('=')+1).Replace('+',' '));
+					ret[p.Substring(0,p.IndexOf('='))]=HttpUtility.UrlDecode(p.Substring(p.IndexOf('=')+1),enc);
 			return ret;
 		}
 
