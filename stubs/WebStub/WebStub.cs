@@ -70,13 +70,11 @@ namespace Stubs
 			{
 				if(head.ToLower().Contains("expect: 100-continue"))
 					ns.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"),0,25);
-				string len=head.Substring(head.ToLower().IndexOf("content-length:")+15);
-				byte[] body=new byte[int.Parse(len.Substring(0,len.IndexOf("\r\n")))];
+				byte[] body=new byte[int.Parse(Header(head,"content-length:"))];
 				for(int n=0;n<body.Length;)
 					n+=ns.Read(body,n,body.Length-n);
 				//本文は Content-Type の charset でURLエンコードされている（なければ UTF-8）
-				string cs=head.ToLower().IndexOf("charset=")>-1 ? head.Substring(head.ToLower().IndexOf("charset=")+8) : "UTF-8\r\n";
-				Answer(ns,"200 OK",Ping(u,Form(Encoding.ASCII.GetString(body),Encoding.GetEncoding(cs.Substring(0,cs.IndexOf("\r\n")).Trim()))));
+				Answer(ns,"200 OK",Ping(u,Form(Encoding.ASCII.GetString(body),Encoding.GetEncoding(Header(head,"charset=") ?? "UTF-8"))));
 			}
 			else if(u.Host=="www.google.co.jp" && u.AbsolutePath=="/search")
 				Answer(ns,"200 OK",Search(false,q));
@@ -90,6 +88,16 @@ namespace Stubs
 				else
 					Answer(ns,"404 Not Found",Encoding.ASCII.GetBytes("Not Found"));
 			}
+		}
+
+		//ヘッダの name に続く値、行末まで（なければ null）
+		private static string Header(string head, string name)
+		{
+			int i=head.ToLower().IndexOf(name);
+			if(i<0)
+				return null;
+			string v=head.Substring(i+name.Length);
+			return v.Substring(0,v.IndexOf("\r\n")).Trim();
 		}
 
 		private static void Answer(Stream s, string status, byte[] body)
