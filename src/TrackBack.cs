@@ -117,8 +117,7 @@ namespace Galdenix.LIB
 			string st="<rdf:RDF";
 			string ed="/rdf:RDF>";
 			string buf=PG.get_src_buf(src,st,ed);
-			string[] ret=new string [] {};
-			ret=new string [8];
+			string[] ret=new string [8];
 
 			if(buf!="")
 			{
@@ -144,8 +143,7 @@ namespace Galdenix.LIB
 			string st="EntryBlock";
 			string ed="</body>";
 			string buf=PG.get_src_buf(src,st,ed);
-			string[] ret=new string [] {};
-			ret=new string [8];
+			string[] ret=new string [8];
 
 			if(buf!="")
 			{

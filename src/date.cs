@@ -36,8 +36,7 @@ namespace Galdenix.LIB
 		/// </summary>
 		private string chk_Date(string src)
 		{
-			string [] str=new string [] {};
-			str=src.Split('-');
+			string [] str=src.Split('-');
 			//１年
 			if(int.Parse(str[0])<1)
 				str[0]="0001";
