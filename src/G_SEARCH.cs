@@ -96,7 +96,7 @@ namespace Galdenix.LIB
 			while(e>-1)
 			{
 				st="<a href=";
-				start="&num=100&hl=ja&lr=lang_ja&start="+i.ToString().Trim()+"&sa=N";
+				start="&num=100&hl=ja&lr=lang_ja&start="+i.ToString()+"&sa=N";
 				if(src.IndexOf(start,s+st.Length)>-1)
 				{
 					e=src.IndexOf(start,s+st.Length)+start.Length;

@@ -57,7 +57,7 @@ namespace Galdenix.LIB
 			}
 			// January and February count as months 13 and 14 of the previous year. Example:
 			// 2000-01-01 00:00 is computed as month 13 of 1999, giving MJD 51544 and JD 2451544.5.
-			this.dJD = (double)((int)(nYear*365.25) + (int)nYear/400 - (int)nYear/100 + (int)(30.59*(nMonth-2)) + nDay - 678912 + 2400000.5 + (double)nHour/24 + (double)nMin/1440 + (double)nSec/86400);
+			this.dJD = (int)(nYear*365.25) + nYear/400 - nYear/100 + (int)(30.59*(nMonth-2)) + nDay - 678912 + 2400000.5 + (double)nHour/24 + (double)nMin/1440 + (double)nSec/86400;
             
 			return bRet;
 		}
