@@ -25,8 +25,7 @@ namespace Galdenix.LIB
 		public bool Search(string word)
 		{
 			bool ret=false;
-			byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(word);
-			word = System.Web.HttpUtility.UrlEncode(utf8Bytes);
+			word = System.Web.HttpUtility.UrlEncode(word,System.Text.Encoding.UTF8);
 			string url="http://www.google.co.jp/search?num=100&hl=ja&lr=lang_ja&q="+word;
 			string adder="";
 			try

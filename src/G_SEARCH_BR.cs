@@ -37,8 +37,7 @@ namespace Galdenix.LIB
 		{
 			init();
 			bool ret=false;
-			byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(word);
-			word = System.Web.HttpUtility.UrlEncode(utf8Bytes);
+			word = System.Web.HttpUtility.UrlEncode(word,System.Text.Encoding.UTF8);
 			string url="http://blogsearch.google.co.jp/blogsearch?hl=ja&num=100&c2coff=1&ie=UTF-8&lr=lang_ja&sa=N&start=0&q="+word;
 			// The first page is seeded here, so the URL pass fetches it again along with the
 			// others.
