@@ -172,7 +172,7 @@ namespace Galdenix.LIB
 		/// </summary>
 		public string get_URLLIST_from_NEXT(string url_NEXT)
 		{
-			string src=PG.WebRequestResponse(url_NEXT,"UTF-8");
+			string src=PG.WebRequestResponse(url_NEXT,enc_name);
 			string U_Result="";
 			try
 			{

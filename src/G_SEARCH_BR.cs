@@ -118,7 +118,7 @@ namespace Galdenix.LIB
 			string ret="";
 			try
 			{
-				string src=PG.WebRequestResponse(page_url,"UTF-8");
+				string src=PG.WebRequestResponse(page_url,enc_name);
 				src=PG.get_src_buf(src,"日付順","検索結果ページ");
 
 				//URリストを作成
