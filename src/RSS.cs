@@ -68,14 +68,6 @@ namespace Galdenix.LIB
 			//指定日時以上のものは取得しない
 			
 
-			//チャンネルタグから情報を取得
-			string Ch=feed.Substring(0,feed.IndexOf("<entry>"));
-			string Ch_title=pg.get_src_buf(Ch,"<title>","</title>");
-			string Ch_descrip=pg.get_src_buf(Ch,"<subtitle>","</subtitle>");
-			string Ch_url=pg.get_src_buf(
-				pg.get_src_buf(Ch,"<link rel=\"alternate\"",">"),
-				"href=\"","\"");
-
 			//記事タグ内をチェックする
 			string Ite=feed.Substring(feed.IndexOf("<entry>"));
 			//RSSチャンネル内部
@@ -109,12 +101,6 @@ namespace Galdenix.LIB
 		{
 			//指定日時以上のものは取得しない
 
-			//チャンネルタグから情報を取得
-			string Ch=pg.get_src_buf2(feed,"<channel","</channel>");
-			string Ch_title=pg.get_src_buf(Ch,"<title>","</title>");
-			string Ch_descrip=pg.get_src_buf(Ch,"<description>","</description>");
-			string Ch_url=pg.get_src_buf(Ch,"<link>","</link>");
-
 			//記事タグ内をチェックする
 			string Ite=feed.Substring(feed.IndexOf("</channel>"));
 			//RSSチャンネル内部
@@ -142,12 +128,6 @@ namespace Galdenix.LIB
 		public void RSS2(string feed,DateTime now)
 		{
 			//指定日時以上のものは取得しない
-
-			//チャンネルタグから情報を取得
-			string Ch=pg.get_src_buf2(feed,"<channel","<item>");
-			string Ch_title=pg.get_src_buf(Ch,"<title>","</title>");
-			string Ch_descrip=pg.get_src_buf(Ch,"<description>","</description>");
-			string Ch_url=pg.get_src_buf(Ch,"<link>","</link>");
 
 			//記事タグ内をチェックする
 			string Ite=feed.Substring(feed.IndexOf("<item>"));
