@@ -91,7 +91,7 @@ namespace Galdenix.LIB
 			string[] buf=new string [] {};
 			char[] arr=new char[]{'!'};
 			int s=0,e=0,i=100;
-			string ed="",st,start,result="";
+			string links="",st,start,result="";
 			while(e>-1)
 			{
 				st="<a href=";
@@ -104,15 +104,15 @@ namespace Galdenix.LIB
 					{
 						result=src.Substring(s,e-s);
 						if(result.IndexOf("/search?q=")>0)
-							ed=ed+"!http://www.google.co.jp"+result.Replace("\"","").Replace(" ","");
+							links=links+"!http://www.google.co.jp"+result.Replace("\"","").Replace(" ","");
 					}
 					i=i+100;
 				}
 				else
 					e=-1;
 			}
-			if(ed != "")
-				buf=ed.Substring(1).Split(arr);
+			if(links != "")
+				buf=links.Substring(1).Split(arr);
 			return buf;
 		}
 
